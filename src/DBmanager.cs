@@ -60,7 +60,7 @@ using MySql;
 
         public DataTable GetDataTable(string strQuery)
         {
-            MySqlConnection vCon = Util.GetMySqlCon();
+            MySqlConnection vCon = GetMySqlCon();
             if (vCon.State == ConnectionState.Closed)
                 vCon.Open();
 
@@ -75,7 +75,7 @@ using MySql;
         }
         public string ExecuteScalar(string strQuery)
         {
-            MySqlConnection vCon = Util.GetMySqlCon();
+            MySqlConnection vCon = GetMySqlCon();
             if (vCon.State == ConnectionState.Closed)
                 vCon.Open();
 
@@ -89,7 +89,7 @@ using MySql;
         }
         public Boolean ExecuteDML(string strQuery)
         {
-            MySqlConnection vCon = Util.GetMySqlCon();
+            MySqlConnection vCon = GetMySqlCon();
             if (vCon.State == ConnectionState.Closed)
             {
                 vCon.Open();

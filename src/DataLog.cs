@@ -19,7 +19,7 @@ public class DataLog
     {
         try
         {
-            if (Util.getApp("CreateLog") == "1")
+            if (DBmanager.getApp("CreateLog") == "1")
             {
                 if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/DataLog_Invoice")) { Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/DataLog_Invoice"); };
                 string strFilename = AppDomain.CurrentDomain.BaseDirectory + "/DataLog_Invoice/" + InvoiceNo + ".pdf";
@@ -50,7 +50,7 @@ public class DataLog
     {
         try
         {
-            if (Util.getApp("CreateLog") == "1")
+            if (DBmanager.getApp("CreateLog") == "1")
             {
                 if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/DataLog")){Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/DataLog");};
                 string strFilename = AppDomain.CurrentDomain.BaseDirectory + "/DataLog/" + DateTime.Now.ToString("yyyyMMdd")+"_"+_strPrefix+ ".txt";

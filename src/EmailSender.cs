@@ -13,7 +13,7 @@ public class EmailSender
     DBmanager db = new DBmanager();
     public void load()
     {
-        timer1.Interval = Util.GetInt(Util.getApp("SyncInterval"));
+        timer1.Interval = Util.GetInt(DBmanager.getApp("SyncInterval"));
         timer1.Elapsed += new ElapsedEventHandler(time_Elapsed);
         timer1.Enabled = true; timer1.Start();
           bwWork.DoWork += new DoWorkEventHandler(bwWork_DoWork);
@@ -69,10 +69,10 @@ public class EmailSender
         
         try
         {
-            string emailbody = System.IO.File.ReadAllText(Util.getApp("EmailBody"));
-            string subject = Util.getApp("EmailSubject");
-            string fromAddress = Util.getApp("from_Username");
-            string strFrom = Util.getApp("strFrom");
+            string emailbody = System.IO.File.ReadAllText(DBmanager.getApp("EmailBody"));
+            string subject = DBmanager.getApp("EmailSubject");
+            string fromAddress = DBmanager.getApp("from_Username");
+            string strFrom = DBmanager.getApp("strFrom");
             string url_link = url + ".pdf";
             
             vMessage.From = new MailAddress(strFrom);
@@ -96,8 +96,8 @@ public class EmailSender
             vMessage.IsBodyHtml = true;
             vMessage.Subject = subject;
             SmtpClient vSmtp = new SmtpClient();
-            vSmtp.Host = Util.getApp("smtp_Host");
-            if (Util.getApp("sslEnable") == "1")
+            vSmtp.Host = DBmanager.getApp("smtp_Host");
+            if (DBmanager.getApp("sslEnable") == "1")
             {
                 vSmtp.EnableSsl = true;
             }
@@ -105,10 +105,10 @@ public class EmailSender
             {
                 vSmtp.EnableSsl = false;
             }
-            NetworkCredential vAuthen = new NetworkCredential(fromAddress, Util.getApp("from_Password"));
+            NetworkCredential vAuthen = new NetworkCredential(fromAddress, DBmanager.getApp("from_Password"));
             vSmtp.UseDefaultCredentials = true;
             vSmtp.Credentials = vAuthen;
-            vSmtp.Port = Util.GetInt(Util.getApp("smtpPort"));
+            vSmtp.Port = Util.GetInt(DBmanager.getApp("smtpPort"));
             vSmtp.Send(vMessage);
             db.ExecuteDML("update bugtracker_support.email_record set isSent=1,dtSent=now() where ID IN (" + Util.GetInt(ID) + ") ");
             objDateLog.strPrefix = "Success";

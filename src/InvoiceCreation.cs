@@ -17,7 +17,7 @@ public class InvoiceCreation
 {
     public void load()
     {
-        timer1.Interval = Util.GetInt(Util.getApp("SyncInterval"));
+        timer1.Interval = Util.GetInt(DBmanager.getApp("SyncInterval"));
         timer1.Elapsed += new ElapsedEventHandler(time_Elapsed);
         timer1.Enabled = true; timer1.Start();
         bwWork.DoWork += new DoWorkEventHandler(bwWork_DoWork);
@@ -74,16 +74,16 @@ public class InvoiceCreation
     private void sendnow(string EmailAddress,string EmailAddress_CC,string InvoiceNo,DataTable dtExcel,DataTable dtEmail)
     {
         DataLog objDateLog = new DataLog();
-        string InvoiceURL = Util.getApp("InvoiceURL") + InvoiceNo;
+        string InvoiceURL = DBmanager.getApp("InvoiceURL") + InvoiceNo;
         if (EmailAddress.Trim() != "")
         {
             #region email
-            string Subject = Util.GetString(Util.getApp("EmailSubject"));
+            string Subject = Util.GetString(DBmanager.getApp("EmailSubject"));
             Subject = Subject.Replace("{InvoiceNo}", InvoiceNo).Replace("{ClientName}", Util.GetString(dtExcel.Rows[0]["ClientName"]));
             string FromEmailId = "", EmailDisplayName = "", Password = "", Smtp_Host = "";
 
             string strBody = "";
-            string strFilePath = Util.getApp("EmailBody");
+            string strFilePath = DBmanager.getApp("EmailBody");
             if (File.Exists(strFilePath))
             {
                 DataTable dt = db.GetDataTable("SELECT  DATE_FORMAT(fromdate,'%d-%b-%Y')fromdate,DATE_FORMAT(todate,'%d-%b-%Y')todate FROM invoiceMaster where invoiceno='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "' ");
@@ -94,10 +94,10 @@ public class InvoiceCreation
             try
             {
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                FromEmailId = Util.GetString(Util.getApp("FromEmailID"));
-                EmailDisplayName = Util.GetString(Util.getApp("EmailDisplayName"));
-                Password = Util.GetString(Util.getApp("Password"));
-                Smtp_Host = Util.GetString(Util.getApp("Smtp_Host"));
+                FromEmailId = Util.GetString(DBmanager.getApp("FromEmailID"));
+                EmailDisplayName = Util.GetString(DBmanager.getApp("EmailDisplayName"));
+                Password = Util.GetString(DBmanager.getApp("Password"));
+                Smtp_Host = Util.GetString(DBmanager.getApp("Smtp_Host"));
                 MailMessage mImailMessage = new MailMessage(EmailDisplayName, EmailAddress, Subject, strBody);
                 if (EmailAddress_CC.Trim() != "")
                 {
@@ -134,7 +134,7 @@ public class InvoiceCreation
 
                 System.Net.Mail.SmtpClient mSmtpClient = new System.Net.Mail.SmtpClient();
                 mSmtpClient.Host = Smtp_Host;
-                if (Util.GetString(Util.getApp("sslEnable")) == "1")
+                if (Util.GetString(DBmanager.getApp("sslEnable")) == "1")
                 {
                     mSmtpClient.EnableSsl = true;
                 }
@@ -145,7 +145,7 @@ public class InvoiceCreation
                 NetworkCredential loginCredentials = new NetworkCredential(FromEmailId, Password);
                 mSmtpClient.UseDefaultCredentials = false;
                 mSmtpClient.Credentials = loginCredentials;
-                mSmtpClient.Port = Util.GetInt(Util.getApp("Smtp_Port"));
+                mSmtpClient.Port = Util.GetInt(DBmanager.getApp("Smtp_Port"));
                 mSmtpClient.Send(mImailMessage);
                 db.ExecuteDML("update email_record_invoice set IsSent=1,dtSent=NOW() where ID=" + Util.GetInt(dtEmail.Rows[0]["ID"]));
                 db.ExecuteDML("update invoicemaster set IsDispatch=1 where InvoiceNo='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "'  ");
