@@ -106,7 +106,7 @@ public class EmailSender
                 vSmtp.EnableSsl = false;
             }
             NetworkCredential vAuthen = new NetworkCredential(fromAddress, DBmanager.getApp("from_Password"));
-            vSmtp.UseDefaultCredentials = true;
+            vSmtp.UseDefaultCredentials = false;
             vSmtp.Credentials = vAuthen;
             vSmtp.Port = Util.GetInt(DBmanager.getApp("smtpPort"));
             vSmtp.Send(vMessage);
