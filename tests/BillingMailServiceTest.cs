@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -12,8 +13,9 @@ public class BillingMailServiceTest
         string to = Mail.NewAddress("client");
         db.ExecuteDML("INSERT INTO bugtracker_support.email_record (toemailaddress, url) VALUES ('" + to + "', '" + DBmanager.getApp("InvoiceURL") + "Q-1001')");
 
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        Process service = Process.Start(new ProcessStartInfo("mono-service", "--debug -l:" + dir + "service.lock BillingMailService.exe")
+        string dir = AppDomain.CurrentDomain.BaseDirectory, lockFile = Path.Combine(dir, "service.lock");
+        File.Delete(lockFile); // mono-service does not start while the lock file of a killed run is there
+        Process service = Process.Start(new ProcessStartInfo("mono-service", "--debug -l:" + lockFile + " BillingMailService.exe")
         { WorkingDirectory = dir, UseShellExecute = false });
         try
         {
