@@ -23,4 +23,10 @@ static class Mail
             .Where(m => Regex.IsMatch(m, "^To: " + Regex.Escape(address) + "$", RegexOptions.Multiline)).ToArray();
     }
 
+    public static byte[] Attachment(string mail, string namePrefix)
+    {
+        Match m = Regex.Match(mail, "name=\"?" + Regex.Escape(namePrefix) + ".*\n(?:.+\n)*\n([A-Za-z0-9+/=\n]+)");
+        Assert.True(m.Success, namePrefix + " is not attached");
+        return Convert.FromBase64String(m.Groups[1].Value);
+    }
 }
