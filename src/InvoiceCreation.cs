@@ -62,7 +62,7 @@ public class InvoiceCreation
             foreach (DataRow dr in dtMain.Rows)
             {
                 dt = db.GetDataTable("CALL sp_InvoiceEmail_Excel('"+MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(dr["InvoiceNo"]))+"');");
-                sendnow(Util.GetString(dr["EmailAddress"]), Util.GetString(dr["EmailAddress_CC"]), Util.GetString(dr["InvoiceNo"]), dt,dtMain);
+                sendnow(Util.GetString(dr["EmailAddress"]), Util.GetString(dr["EmailAddress_CC"]), Util.GetString(dr["InvoiceNo"]), dt,dr);
             }
         }
         catch (Exception exp)
@@ -71,7 +71,7 @@ public class InvoiceCreation
             objDateLog.GeneralLog(exp.ToString());
         }
     }
-    private void sendnow(string EmailAddress,string EmailAddress_CC,string InvoiceNo,DataTable dtExcel,DataTable dtEmail)
+    private void sendnow(string EmailAddress,string EmailAddress_CC,string InvoiceNo,DataTable dtExcel,DataRow drEmail)
     {
         DataLog objDateLog = new DataLog();
         string InvoiceURL = DBmanager.getApp("InvoiceURL") + InvoiceNo;
@@ -147,7 +147,7 @@ public class InvoiceCreation
                 mSmtpClient.Credentials = loginCredentials;
                 mSmtpClient.Port = Util.GetInt(DBmanager.getApp("Smtp_Port"));
                 mSmtpClient.Send(mImailMessage);
-                db.ExecuteDML("update email_record_invoice set IsSent=1,dtSent=NOW() where ID=" + Util.GetInt(dtEmail.Rows[0]["ID"]));
+                db.ExecuteDML("update email_record_invoice set IsSent=1,dtSent=NOW() where ID=" + Util.GetInt(drEmail["ID"]));
                 db.ExecuteDML("update invoicemaster set IsDispatch=1 where InvoiceNo='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "'  ");
                 objDateLog.strPrefix = "Success Send Invoice";
                 objDateLog.GeneralLog(DateTime.Now + " Invoice Sent for " + Util.GetString(EmailAddress) + "," + Util.GetString(InvoiceNo));
@@ -155,7 +155,7 @@ public class InvoiceCreation
             }
             catch (Exception exp)
             {
-                db.ExecuteDML(" update email_record_invoice set issent=-1,dtsent=NOW(),ErrorCount=ErrorCount+1 where ID=" + Util.GetInt(dtEmail.Rows[0]["ID"]) + "; ");
+                db.ExecuteDML(" update email_record_invoice set issent=-1,dtsent=NOW(),ErrorCount=ErrorCount+1 where ID=" + Util.GetInt(drEmail["ID"]) + "; ");
                 db.ExecuteDML(" UPDATE invoiceMaster SET IsDispatch=-1  WHERE InvoiceNo='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "';  ");
                 DataLog objDateLog1 = new DataLog();
                 objDateLog1.strPrefix = "Error";

@@ -34,7 +34,7 @@ CREATE TABLE IF NOT EXISTS email_record_invoice (
 
 DROP PROCEDURE IF EXISTS sp_InvoiceEmail_Record;
 CREATE PROCEDURE sp_InvoiceEmail_Record()
-  SELECT ID, InvoiceNo, EmailAddress, EmailAddress_CC FROM email_record_invoice WHERE IsSent = 0;
+  SELECT ID, InvoiceNo, EmailAddress, EmailAddress_CC FROM email_record_invoice WHERE IsSent = 0 ORDER BY ID;
 
 DROP PROCEDURE IF EXISTS sp_InvoiceEmail_Excel;
 CREATE PROCEDURE sp_InvoiceEmail_Excel(IN pInvoiceNo VARCHAR(50))
