@@ -10,7 +10,7 @@ public class Util
     }
     public static int GetInt(object obj)
     {
-        if (obj == null || obj == DBNull.Value || obj.ToString() == "")
+        if (obj == null || obj == DBNull.Value)
             return 0;
         return Convert.ToInt32(obj);
     }
