@@ -27,7 +27,7 @@ mariadb --no-defaults --socket=$RUN/db.sock -uroot < src/schema.sql
 mariadb --no-defaults --socket=$RUN/db.sock -uroot -e \
   "CREATE USER IF NOT EXISTS 'billing'@'%' IDENTIFIED BY 'billing'; GRANT ALL ON bugtracker_support.* TO 'billing'@'%';"
 
-up 2525 || setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox $RUN/maildir </dev/null >$RUN/smtp.log 2>&1 &
-up 8088 || setsid /usr/bin/python3 -m http.server 8088 --bind 127.0.0.1 --directory stubs/billing-web </dev/null >$RUN/web.log 2>&1 &
+up 2525 || { setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox $RUN/maildir </dev/null >$RUN/smtp.log 2>&1 & }
+up 8088 || { setsid /usr/bin/python3 -m http.server 8088 --bind 127.0.0.1 --directory stubs/billing-web </dev/null >$RUN/web.log 2>&1 & }
 wait_up 2525
 wait_up 8088
