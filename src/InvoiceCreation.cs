@@ -78,21 +78,21 @@ public class InvoiceCreation
         if (EmailAddress.Trim() != "")
         {
             #region email
-            string Subject = Util.GetString(DBmanager.getApp("EmailSubject"));
-            Subject = Subject.Replace("{InvoiceNo}", InvoiceNo).Replace("{ClientName}", Util.GetString(dtExcel.Rows[0]["ClientName"]));
-            string FromEmailId = "", EmailDisplayName = "", Password = "", Smtp_Host = "";
-
-            string strBody = "";
-            string strFilePath = DBmanager.getApp("EmailBody");
-            if (File.Exists(strFilePath))
-            {
-                DataTable dt = db.GetDataTable("SELECT  DATE_FORMAT(fromdate,'%d-%b-%Y')fromdate,DATE_FORMAT(todate,'%d-%b-%Y')todate FROM invoiceMaster where invoiceno='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "' ");
-                strBody = File.ReadAllText(strFilePath);
-                strBody = strBody.Replace("{FromDate}", dt.Rows[0]["fromdate"].ToString());
-                strBody = strBody.Replace("{ToDate}", dt.Rows[0]["todate"].ToString());
-            }
             try
             {
+                string Subject = Util.GetString(DBmanager.getApp("EmailSubject"));
+                Subject = Subject.Replace("{InvoiceNo}", InvoiceNo).Replace("{ClientName}", Util.GetString(dtExcel.Rows[0]["ClientName"]));
+                string FromEmailId = "", EmailDisplayName = "", Password = "", Smtp_Host = "";
+
+                string strBody = "";
+                string strFilePath = DBmanager.getApp("EmailBody");
+                if (File.Exists(strFilePath))
+                {
+                    DataTable dt = db.GetDataTable("SELECT  DATE_FORMAT(fromdate,'%d-%b-%Y')fromdate,DATE_FORMAT(todate,'%d-%b-%Y')todate FROM invoiceMaster where invoiceno='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "' ");
+                    strBody = File.ReadAllText(strFilePath);
+                    strBody = strBody.Replace("{FromDate}", dt.Rows[0]["fromdate"].ToString());
+                    strBody = strBody.Replace("{ToDate}", dt.Rows[0]["todate"].ToString());
+                }
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 FromEmailId = Util.GetString(DBmanager.getApp("FromEmailID"));
                 EmailDisplayName = Util.GetString(DBmanager.getApp("EmailDisplayName"));
@@ -160,7 +160,6 @@ public class InvoiceCreation
                 DataLog objDateLog1 = new DataLog();
                 objDateLog1.strPrefix = "Error";
                 objDateLog1.GeneralLog(DateTime.Now + " InvoiceNo : " + InvoiceNo + ",Email ID :" + EmailAddress + ", Error : " + exp.GetBaseException());
-                throw exp;
             }
             #endregion
         }

@@ -18,8 +18,9 @@ public class InvoiceCreationTest
         db.ExecuteDML("DELETE FROM invoicemaster");
         db.ExecuteDML("INSERT INTO invoicemaster (InvoiceNo, ClientName, fromdate, todate, Amount) VALUES ('INV-1001', 'Acme Ltd', '2026-11-01', '2026-11-30', 1250),"
             + " ('INV-1002', 'Globex', '2026-10-01', '2026-10-31', 980.50), ('INV-404', 'Initech', '2026-11-01', '2026-11-30', 10)");
-        db.ExecuteDML("INSERT INTO email_record_invoice (InvoiceNo, EmailAddress, EmailAddress_CC) VALUES ('INV-1001', '" + acme + "', '" + boss + "'),"
-            + " ('INV-1002', '" + globex + "', ''), ('INV-1002', '', ''), ('INV-404', '" + initech + "', '')");
+        // a failed send and an invoice that invoicemaster doesn't hold come first: neither stops the rest
+        db.ExecuteDML("INSERT INTO email_record_invoice (InvoiceNo, EmailAddress, EmailAddress_CC) VALUES ('INV-404', '" + initech + "', ''),"
+            + " ('INV-0999', '" + initech + "', ''), ('INV-1001', '" + acme + "', '" + boss + "'), ('INV-1002', '" + globex + "', ''), ('INV-1002', '', '')");
         string invalidLog = AppDomain.CurrentDomain.BaseDirectory + "/DataLog/" + DateTime.Now.ToString("yyyyMMdd") + "_Invalid Email ID.txt";
         File.Delete(invalidLog);
 
@@ -38,7 +39,7 @@ public class InvoiceCreationTest
         Assert.Contains("for the period 01-Oct-2026 to 31-Oct-2026.", mail);
         Assert.Equal(new WebClient().DownloadData(DBmanager.getApp("InvoiceURL") + "INV-1002"), Mail.Attachment(mail, "Invoice.pdf"));
 
-        Assert.Equal("1,0,1|1,0,1|0,0,1|-1,1,-1", Rows());
+        Assert.Equal("-1,1,-1|-1,1,|1,0,1|1,0,1|0,0,1", Rows());
         Assert.Contains("Invoice No : INV-1002 Not Sent", File.ReadAllText(invalidLog));
         Assert.Empty(Mail.To(initech));
     }
@@ -46,7 +47,7 @@ public class InvoiceCreationTest
     // IsSent,ErrorCount,IsDispatch of each email_record_invoice row, by ID
     string Rows()
     {
-        DataTable dt = db.GetDataTable("SELECT e.IsSent, e.ErrorCount, m.IsDispatch FROM email_record_invoice e JOIN invoicemaster m ON m.InvoiceNo = e.InvoiceNo ORDER BY e.ID");
+        DataTable dt = db.GetDataTable("SELECT e.IsSent, e.ErrorCount, m.IsDispatch FROM email_record_invoice e LEFT JOIN invoicemaster m ON m.InvoiceNo = e.InvoiceNo ORDER BY e.ID");
         return string.Join("|", dt.Select().Select(r => string.Join(",", r.ItemArray)));
     }
 }
