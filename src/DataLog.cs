@@ -143,7 +143,7 @@ public class DataLog
                         DataRow dr = dt.NewRow();
                         for (int j = 0; j < strFields.Length; j++)
                         {
-                            dr[strFields[j].Split(':')[0]] = strFields[j].Split(':')[1];
+                            dr[strFields[j].Split(':')[0]] = strFields[j].Split(new char[] { ':' }, 2)[1];
                         }
                         dt.Rows.Add(dr);
                         dt.AcceptChanges();

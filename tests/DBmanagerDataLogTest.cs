@@ -15,14 +15,15 @@ public class DBmanagerDataLogTest
         DataTable dt = new DataTable();
         dt.Columns.Add("InvoiceNo");
         dt.Columns.Add("EmailAddress");
-        dt.Rows.Add("INV-1001", "acme@example.com");
-        dt.Rows.Add("INV-1002", "globex@example.com");
+        dt.Columns.Add("url");
+        dt.Rows.Add("INV-1001", "acme@example.com", "http://127.0.0.1:8088/INV-1001");
+        dt.Rows.Add("INV-1002", "globex@example.com", "");
         DataLog log = new DataLog { strPrefix = "Test" };
         log.Write_ResultLog(dt);
 
         DataTable read = log.Read_ResultLog(dt.Clone());
         Assert.Equal(2, read.Rows.Count);
-        Assert.Equal(new object[] { "INV-1001", "acme@example.com" }, read.Rows[0].ItemArray);
-        Assert.Equal(new object[] { "INV-1002", "globex@example.com" }, read.Rows[1].ItemArray);
+        Assert.Equal(new object[] { "INV-1001", "acme@example.com", "http://127.0.0.1:8088/INV-1001" }, read.Rows[0].ItemArray);
+        Assert.Equal(new object[] { "INV-1002", "globex@example.com", "" }, read.Rows[1].ItemArray);
     }
 }
