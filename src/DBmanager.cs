@@ -65,11 +65,16 @@ using MySql;
                 vCon.Open();
 
             DataTable dt = new DataTable();
-            dt = MySqlHelper.ExecuteDataset(vCon, CommandType.Text, strQuery).Tables[0];
-            
-            if (vCon.State == ConnectionState.Open)
-                vCon.Close();
-            if (vCon != null) { vCon.Dispose(); vCon = null; }
+            try
+            {
+                dt = MySqlHelper.ExecuteDataset(vCon, CommandType.Text, strQuery).Tables[0];
+            }
+            finally
+            {
+                if (vCon.State == ConnectionState.Open)
+                    vCon.Close();
+                if (vCon != null) { vCon.Dispose(); vCon = null; }
+            }
 
             return dt;
         }
@@ -79,11 +84,17 @@ using MySql;
             if (vCon.State == ConnectionState.Closed)
                 vCon.Open();
 
-            string Result = Util.GetString(MySqlHelper.ExecuteScalar(vCon, CommandType.Text, strQuery));
-
-            if (vCon.State == ConnectionState.Open)
-                vCon.Close();
-            if (vCon != null) { vCon.Dispose(); vCon = null; }
+            string Result = "";
+            try
+            {
+                Result = Util.GetString(MySqlHelper.ExecuteScalar(vCon, CommandType.Text, strQuery));
+            }
+            finally
+            {
+                if (vCon.State == ConnectionState.Open)
+                    vCon.Close();
+                if (vCon != null) { vCon.Dispose(); vCon = null; }
+            }
 
             return Result;
         }
@@ -96,7 +107,17 @@ using MySql;
             }
 
             MySqlTransaction vTransaction = vCon.BeginTransaction();
-            int resultCount = MySqlHelper.ExecuteNonQuery(vTransaction, CommandType.Text, strQuery);
+            int resultCount;
+            try
+            {
+                resultCount = MySqlHelper.ExecuteNonQuery(vTransaction, CommandType.Text, strQuery);
+            }
+            catch
+            {
+                vTransaction.Dispose();
+                vCon.Dispose();
+                throw;
+            }
 
             if (resultCount > 0)
             {
