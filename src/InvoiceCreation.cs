@@ -98,12 +98,12 @@ public class InvoiceCreation
                 EmailDisplayName = Util.GetString(DBmanager.getApp("EmailDisplayName"));
                 Password = Util.GetString(DBmanager.getApp("Password"));
                 Smtp_Host = Util.GetString(DBmanager.getApp("Smtp_Host"));
-                MailMessage mImailMessage = new MailMessage(EmailDisplayName, EmailAddress, Subject, strBody);
+                MailMessage mMailMessage = new MailMessage(EmailDisplayName, EmailAddress, Subject, strBody);
                 if (EmailAddress_CC.Trim() != "")
                 {
-                    mImailMessage.CC.Add(EmailAddress_CC);
+                    mMailMessage.CC.Add(EmailAddress_CC);
                 }
-                mImailMessage.IsBodyHtml = true;
+                mMailMessage.IsBodyHtml = true;
                 #region Attachment PDF
 
                 MemoryStream ms = ConvertToStream(InvoiceURL);
@@ -115,7 +115,7 @@ public class InvoiceCreation
                 disposition.ModificationDate = System.DateTime.Now;
                 disposition.DispositionType = DispositionTypeNames.Attachment;
 
-                mImailMessage.Attachments.Add(attachment);
+                mMailMessage.Attachments.Add(attachment);
 
                 #endregion
 
@@ -128,7 +128,7 @@ public class InvoiceCreation
                 ms1.Seek(0, SeekOrigin.Begin);
                 System.Net.Mail.Attachment attachment1=new System.Net.Mail.Attachment
                     (ms1, "Invoice_Detail_" + InvoiceNo + "_" + System.DateTime.Now + ".xlsx", "application/ms-excel");
-                mImailMessage.Attachments.Add(attachment1);
+                mMailMessage.Attachments.Add(attachment1);
 
                 #endregion
 
@@ -146,7 +146,7 @@ public class InvoiceCreation
                 mSmtpClient.UseDefaultCredentials = false;
                 mSmtpClient.Credentials = loginCredentials;
                 mSmtpClient.Port = Util.GetInt(DBmanager.getApp("Smtp_Port"));
-                mSmtpClient.Send(mImailMessage);
+                mSmtpClient.Send(mMailMessage);
                 db.ExecuteDML("update email_record_invoice set IsSent=1,dtSent=NOW() where ID=" + Util.GetInt(drEmail["ID"]));
                 db.ExecuteDML("update invoicemaster set IsDispatch=1 where InvoiceNo='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Util.GetString(InvoiceNo)) + "'  ");
                 objDateLog.strPrefix = "Success Send Invoice";
