@@ -46,7 +46,7 @@ public class InvoiceCreation
         }
         catch (Exception exp)
         {
-            objDL.GeneralLog((exp.ToString()));
+            objDL.GeneralLog(exp.ToString());
         }
     }
     
