@@ -73,7 +73,6 @@ public class EmailSender
             string subject = DBmanager.getApp("EmailSubject");
             string fromAddress = DBmanager.getApp("from_Username");
             string strFrom = DBmanager.getApp("strFrom");
-            string url_link = url + ".pdf";
             
             vMessage.From = new MailAddress(strFrom);
             vMessage.To.Add(toemailaddress);
